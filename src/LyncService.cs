@@ -35,6 +35,7 @@ namespace LyncConsole
 			// A null process means this is startup, so conversations already open in the client
 			// get hooked as well.
 			OnLyncClientStart(null);
+			WatchLyncClientProcess();
 		}
 		void OnLyncClientStop(WMI.Win32.Process proc)
 		{

@@ -40,12 +40,21 @@ namespace Microsoft.Lync.Model.Conversation
         public Conversation Conversation { get; private set; }
         public Participant Participant { get; private set; }
         public event EventHandler<ModalityStateChangedEventArgs> ModalityStateChanged;
+
+        ModalityState state;
+        internal void ChangeState(ModalityState newState)
+        {
+            ModalityState oldState = state;
+            state = newState;
+            ModalityStateChanged?.Invoke(this, new ModalityStateChangedEventArgs(oldState, newState));
+        }
     }
 
     public class InstantMessageModality : Modality
     {
         internal InstantMessageModality(Conversation conversation, Participant participant) : base(conversation, participant) { }
         public event EventHandler<MessageSentEventArgs> InstantMessageReceived;
+        internal void Receive() { InstantMessageReceived?.Invoke(this, new MessageSentEventArgs()); }
     }
 
     public class Participant
@@ -76,5 +85,10 @@ namespace Microsoft.Lync.Model.Conversation
         public IDictionary<ModalityTypes, Modality> Modalities { get; private set; }
         public IList<Participant> Participants { get; } = new List<Participant>();
         public event EventHandler<ParticipantCollectionChangedEventArgs> ParticipantAdded;
+        internal void Add(Participant participant)
+        {
+            Participants.Add(participant);
+            ParticipantAdded?.Invoke(this, new ParticipantCollectionChangedEventArgs(participant));
+        }
     }
 }

@@ -19,9 +19,10 @@ namespace LyncConsole.Tests
         readonly BlockingCollection<string> output = new BlockingCollection<string>();
         public readonly Process Process;
 
-        public ConsoleRun(string arguments)
+        public ConsoleRun(string arguments, string pipe = null)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            if (pipe != null) start.EnvironmentVariables["LYNC_PIPE"] = pipe;
             Process = Process.Start(start);
             Process.OutputDataReceived += (sender, e) => { if (e.Data != null) output.Add(e.Data); };
             Process.BeginOutputReadLine();
@@ -37,6 +38,13 @@ namespace LyncConsole.Tests
                 if (line.Contains(text)) return line;
             }
             return null;
+        }
+
+        /// <summary>A line typed at the program's console: the person at the machine.</summary>
+        public void Type(string line)
+        {
+            Process.StandardInput.WriteLine(line);
+            Process.StandardInput.Flush();
         }
 
         public void Dispose()

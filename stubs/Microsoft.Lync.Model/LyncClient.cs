@@ -76,7 +76,7 @@ namespace Microsoft.Lync.Model
                 {
                     for (string line = lines.ReadLine(); line != null; line = lines.ReadLine())
                     {
-                        Raise(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), line);
+                        Raise(line);
                     }
                 }
             }
@@ -90,8 +90,9 @@ namespace Microsoft.Lync.Model
             }
         }
 
-        void Raise(string[] words, string line)
+        void Raise(string line)
         {
+            string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             Conversation.Conversation conversation;
             if (words.Length == 1 && (words[0] == "signout" || words[0] == "signin"))
             {

@@ -91,16 +91,4 @@ namespace LyncConsole.Tests
             Thread.Sleep(1500);
         }
     }
-
-    static class Wait
-    {
-        /// <summary>Up to n items, each waited for up to five seconds; fewer when they stop coming.</summary>
-        public static string[] Take(BlockingCollection<string> items, int n)
-        {
-            string item;
-            var taken = new System.Collections.Generic.List<string>();
-            while (taken.Count < n && items.TryTake(out item, 5000)) taken.Add(item);
-            return taken.ToArray();
-        }
-    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Microsoft.Lync.Model;
@@ -30,6 +31,15 @@ namespace LyncConsole.Tests
             return events;
         }
 
+        /// <summary>Up to n events, each waited for up to five seconds; fewer when they stop coming.</summary>
+        static string[] Take(BlockingCollection<string> events, int n)
+        {
+            string item;
+            List<string> taken = new List<string>();
+            while (taken.Count < n && events.TryTake(out item, 5000)) taken.Add(item);
+            return taken.ToArray();
+        }
+
         [Fact]
         public void RaisesEventsForTheClientsConversationsWhileSignedIn()
         {
@@ -38,16 +48,16 @@ namespace LyncConsole.Tests
                 BlockingCollection<string> events = Subscribe(new LyncService());
 
                 client.Send("im sip:ann@example.org");
-                Assert.Equal(new[] { "NewConversation", "NewInstantMessage sip:ann@example.org", "NewInstantMessage sip:ann@example.org" }, Wait.Take(events, 3));
+                Assert.Equal(new[] { "NewConversation", "NewInstantMessage sip:ann@example.org", "NewInstantMessage sip:ann@example.org" }, Take(events, 3));
                 client.Send("call sip:bob@example.org");
                 client.Send("hangup sip:bob@example.org");
-                Assert.Equal(new[] { "NewConversation", "NewCall sip:bob@example.org", "NewMissedCall" }, Wait.Take(events, 3));
+                Assert.Equal(new[] { "NewConversation", "NewCall sip:bob@example.org", "NewMissedCall" }, Take(events, 3));
 
                 client.Send("signout");
                 client.Send("im sip:cy@example.org");
                 client.Send("call sip:dee@example.org");
                 client.Send("signin");
-                Assert.Equal(new[] { "ClientSignedOut", "ClientSignedIn" }, Wait.Take(events, 2));
+                Assert.Equal(new[] { "ClientSignedOut", "ClientSignedIn" }, Take(events, 2));
             }
         }
 
@@ -63,7 +73,7 @@ namespace LyncConsole.Tests
 
                 BlockingCollection<string> events = Subscribe(new LyncService());
                 client.Send("im sip:ann@example.org");
-                Assert.Equal(new[] { "NewInstantMessage sip:ann@example.org" }, Wait.Take(events, 1));
+                Assert.Equal(new[] { "NewInstantMessage sip:ann@example.org" }, Take(events, 1));
             }
         }
 
@@ -79,7 +89,7 @@ namespace LyncConsole.Tests
                     // More than the watch's interval, for it to see the client start.
                     Thread.Sleep(2000);
                     client.Send("im sip:ann@example.org");
-                    Assert.Contains("NewInstantMessage sip:ann@example.org", Wait.Take(events, 3));
+                    Assert.Contains("NewInstantMessage sip:ann@example.org", Take(events, 3));
                 }
             }
         }

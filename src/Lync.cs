@@ -21,7 +21,7 @@ namespace LyncConsole
         [DllImport("user32.dll")]
         static extern void mouse_event(int dwFlags, int dx, int dy, int dwData, UIntPtr dwExtraInfo);
 
-        [DllImport("User32.dll")]
+        [DllImport("User32.dll", SetLastError = true)]
         static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
 
         [DllImport("Kernel32.dll")]
@@ -153,9 +153,13 @@ namespace LyncConsole
 
         private void OnClientSignedIn()
         {
+            // Detached first: a sign-in with no sign-out before it, as when the program starts
+            // while the client is signed out, must not attach them a second time.
+            OnClientSignedOut();
             mLyncService.NewCall += new EventHandler<NewIncomingCallEventArgs>(OnIncomingCall);
             mLyncService.NewInstantMessage += new EventHandler<NewInstantMessageEventArgs>(OnNewInstantMessage);
             mLyncService.NewConversation += OnNewConversation;
+            mLyncService.ClientSignedOut -= OnClientSignedOut;
             mLyncService.ClientSignedOut += OnClientSignedOut;
         }
         
@@ -218,7 +222,7 @@ namespace LyncConsole
             
             if (!GetLastInputInfo(ref lastInPut))
             {
-                throw new Exception(GetLastError().ToString());
+                throw new Exception(Marshal.GetLastWin32Error().ToString());
             }
 
             return lastInPut.dwTime;

@@ -1,7 +1,9 @@
-/* Stand-in for the Windows calls that LyncConsole makes: user32.dll (SendInput, GetLastInputInfo),
- * Kernel32.dll (GetLastError) and Powrprof.dll (SetSuspendState). The person at the machine is the
- * one at the program's console: a line typed on its standard input is input. The machine is not
- * put to sleep. Built as libuser32.so, with libKernel32.so and libPowrprof.so linked to it. */
+/* Stand-in for the Windows calls that LyncConsole makes: user32.dll (SendInput, GetLastInputInfo)
+ * and Powrprof.dll (SetSuspendState). The person at the machine is the one at the program's
+ * console: a line typed on its standard input is input. The machine is not put to sleep. Built as
+ * libuser32.so, with libPowrprof.so linked to it. A failing call leaves its error code in errno,
+ * where Mono takes the last error from. */
+#include <errno.h>
 #include <poll.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -11,7 +13,6 @@
 typedef struct { uint32_t cbSize; uint32_t dwTime; } LASTINPUTINFO;
 
 static uint32_t last_input_time;
-static uint32_t last_error;
 
 /* Milliseconds since boot, as GetTickCount. */
 static uint32_t tick_count(void)
@@ -34,16 +35,11 @@ int GetLastInputInfo(LASTINPUTINFO *info)
     while (poll(&console, 1, 0) > 0 && read(0, typed, sizeof typed) > 0)
         last_input_time = tick_count();
     if (info->cbSize != sizeof *info) {
-        last_error = 87; /* ERROR_INVALID_PARAMETER */
+        errno = 87; /* ERROR_INVALID_PARAMETER */
         return 0;
     }
     info->dwTime = last_input_time;
     return 1;
-}
-
-uint32_t GetLastError(void)
-{
-    return last_error;
 }
 
 int SetSuspendState(int hibernate, int forceCritical, int disableWakeEvent)

@@ -87,6 +87,14 @@ namespace LyncConsole.Tests
         {
             WithClient("d:1 t:1", (client, run) =>
             {
+                // A sign-in with no sign-out before it, as when the program starts while the client
+                // is signed out: a call still wakes once for its conversation and once for itself.
+                client.Send("signin");
+                client.Send("call sip:cy@example.org");
+                int wakes = 0;
+                while (run.WaitFor("Time of wake", 2.5) != null) wakes++;
+                Assert.Equal(2, wakes);
+
                 client.Send("signout");
                 client.Send("im sip:ann@example.org");
                 Assert.Null(run.WaitFor("Time of wake", 2));

@@ -122,7 +122,7 @@ namespace LyncConsole
             {
                 // This blocks the main thread, which keeps the process alive while the listeners
                 // run on other threads.
-                eventNum = (int)WaitHandle.WaitAny(autoEventArray);
+                eventNum = WaitHandle.WaitAny(autoEventArray);
 
                 switch (eventNum)
                 {

@@ -192,19 +192,19 @@ namespace LyncConsole
         /// </summary>
         private void Wake()
         {
-            INPUT absMoveToZero = new INPUT();
-            INPUT absMoveOriginalPos = new INPUT();
-            absMoveToZero.Type = 0; /// input type mouse
-            absMoveToZero.Data.Mouse.MouseData = 0;
-            absMoveToZero.Data.Mouse.dx = 100;
-            absMoveToZero.Data.Mouse.dy = 100;
-            absMoveToZero.Data.Mouse.dwFlags = MOUSEEVENTF_MOVE;
-            absMoveOriginalPos.Type = 0;
-            absMoveOriginalPos.Data.Mouse.MouseData = 0;
-            absMoveOriginalPos.Data.Mouse.dx = -100;
-            absMoveOriginalPos.Data.Mouse.dy = -100;
-            absMoveOriginalPos.Data.Mouse.dwFlags = MOUSEEVENTF_MOVE;
-            INPUT[] inputs = new INPUT[] { absMoveToZero, absMoveOriginalPos };
+            INPUT moveAway = new INPUT();
+            INPUT moveBack = new INPUT();
+            moveAway.Type = 0; /// input type mouse
+            moveAway.Data.Mouse.MouseData = 0;
+            moveAway.Data.Mouse.dx = 100;
+            moveAway.Data.Mouse.dy = 100;
+            moveAway.Data.Mouse.dwFlags = MOUSEEVENTF_MOVE;
+            moveBack.Type = 0;
+            moveBack.Data.Mouse.MouseData = 0;
+            moveBack.Data.Mouse.dx = -100;
+            moveBack.Data.Mouse.dy = -100;
+            moveBack.Data.Mouse.dwFlags = MOUSEEVENTF_MOVE;
+            INPUT[] inputs = new INPUT[] { moveAway, moveBack };
             // The size passed must be the marshalled size of INPUT; the native side uses it to
             // read the array.
             SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(typeof(INPUT)));
